@@ -1,0 +1,24 @@
+using UnityEngine;
+using TMPro;
+
+public class IterationText : MonoBehaviour
+{
+    TMP_Text text;
+    void Start()
+    {
+        text = GetComponent<TMP_Text>();
+        // Shows 1 before any iteration event arrives, so the label is never blank at scene start.
+        SetIteration(1);
+        EventBus.OnIterationUpdated += SetIteration;
+    }
+
+    void SetIteration(int iteration)
+    {
+        text.text = "Submarines defeated: " + iteration;
+    }
+
+    private void OnDestroy()
+    {
+        EventBus.OnIterationUpdated -= SetIteration;
+    }
+}
