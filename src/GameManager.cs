@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 
 public class GameManager : MonoBehaviour, IGameState
@@ -39,10 +40,13 @@ public class GameManager : MonoBehaviour, IGameState
         }
     }
 
-    private void Start()
+    private IEnumerator Start()
     {
         // Trigger initial game setup
         EventBus.TriggerGameOpen();
+        // Play starts a frame later, once every component's Start has subscribed.
+        yield return null;
+        EventBus.TriggerGameStart();
     }
 
     private void Update() => HandlePauseInput();

@@ -40,7 +40,7 @@ public class LensDamageSystem : MonoBehaviour
         UpdateConfig();
         ResetLensHealth();
         _damageInterval = GameManager.Instance.originalConfig.lensDamageInterval;
-        _regenCoef = GameManager.Instance.originalConfig.lensDamageInterval;
+        _regenCoef = GameManager.Instance.originalConfig.passiveRegenCoef;
     }
 
     private void SubscribeDependencies()

@@ -102,6 +102,7 @@ public class LensShape : MonoBehaviour
             // Constraints are applied once on release, on top of any adjustment made while
             // dragging.
             constraints.ApplyAllConstraints();
+            GetComponent<LensPhysics>().OnLensShapeChanged();
             EndDrag();
             EndRotation();
         }

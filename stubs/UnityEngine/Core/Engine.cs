@@ -227,14 +227,15 @@ namespace UnityEngine
         {
             if (!(c is MonoBehaviour)) return;
             MethodInfo m = Find(c.GetType(), message, args.Length);
-            if (m != null) Call(c, m, args);
+            // A message written as a coroutine (IEnumerator Start) runs as one.
+            if (m != null && Call(c, m, args) is IEnumerator routine) ((MonoBehaviour)c).StartCoroutine(routine);
         }
 
-        private static void Call(object target, MethodInfo m, object[] args)
+        private static object Call(object target, MethodInfo m, object[] args)
         {
             try
             {
-                m.Invoke(target, args);
+                return m.Invoke(target, args);
             }
             catch (TargetInvocationException e)
             {
@@ -244,6 +245,7 @@ namespace UnityEngine
             {
                 Debug.LogException(e);
             }
+            return null;
         }
 
         internal static void SendMessage(GameObject go, string method, object arg)
@@ -272,7 +274,7 @@ namespace UnityEngine
             bool wasBuilding = building;
             foreach (GameObject original in sources)
             {
-                GameObject copy = new GameObject(original.name) { tag = original.tag, layer = original.layer };
+                GameObject copy = new GameObject(original == source ? original.name + "(Clone)" : original.name) { tag = original.tag, layer = original.layer };
                 copy.SetActiveQuiet(original.activeSelf);
                 map[original] = copy;
                 map[original.transform] = copy.transform;
