@@ -123,13 +123,13 @@ public static partial class Scenes
         health.gameObject.AddComponent<HealthSlider>();
 
         Enemy enemy = EnemyPrefab<Enemy>("Enemy", "Enemy", EnemyLayer);
-        EnemySpawner enemies = Spawner("EnemySpawner", EnemyData(enemy.gameObject, 10f, 2, 1f, 1.5f, 5, 3f), lens, false,
-            new Vector2(9f, 0f), new Vector2(9f, 3f), new Vector2(0f, 7f), new Vector2(0f, -7f), new Vector2(-3f, 7f));
+        EnemySpawner enemies = Spawner("EnemySpawner", EnemyData(enemy.gameObject, 10f, 2, 1f, 1.5f, 8, 2f), lens, false,
+            new Vector2(9f, 0f), new Vector2(0f, 7f), new Vector2(0f, -7f), new Vector2(-3f, 7f), new Vector2(3f, -7f));
         enemies.gameObject.AddComponent<EnemyRuntimeUpgrade>();
 
         ObstacleFish fish = EnemyPrefab<ObstacleFish>("ObstacleFish", "Obstacle", ObstacleLayer);
         fish.gameObject.AddComponent<Animator>();
-        Spawner("ObstacleFishSpawner", EnemyData(fish.gameObject, 10f, 5, 1f, 4f, 2, 0f), lens, false,
+        EnemySpawner fishes = Spawner("ObstacleFishSpawner", EnemyData(fish.gameObject, 10f, 5, 1f, 4f, 2, 0f), lens, false,
             new Vector2(3f, -7f), new Vector2(-3f, -7f));
 
         Meduse meduse = EnemyPrefab<Meduse>("Meduse", "Obstacle", ObstacleLayer);
@@ -137,7 +137,7 @@ public static partial class Scenes
             new Vector2(-4f, -7f), new Vector2(4f, -7f));
 
         Torpeda torpeda = EnemyPrefab<Torpeda>("Torpeda", "Enemy", EnemyLayer);
-        Spawner("TorpedaSpawner", EnemyData(torpeda.gameObject, 3f, 1, 3f, 1.5f, 3, 50f, false, false, true), lens, false,
+        EnemySpawner torpedoes = Spawner("TorpedaSpawner", EnemyData(torpeda.gameObject, 3f, 1, 3f, 1.5f, 3, 50f, false, false, true), lens, false,
             new Vector2(6f, 2f), new Vector2(6f, -2f));
 
         GameObject destroyer = Make("Destroyer", (Transform)null, 0f, 7f);
@@ -146,7 +146,105 @@ public static partial class Scenes
         top.size = new Vector2(30f, 1f);
         top.isTrigger = true;
 
+        SubmarineManager submarines = Submarine();
+        UpgradeApplier applier = Make("UpgradeApplier").AddComponent<UpgradeApplier>()
+            .Set("LeechSpawner", enemies)
+            .Set("PuffishSpawner", fishes)
+            .Set("TorpedaSpawner", torpedoes)
+            .Set("submarineManager", submarines);
+        UpgradeOffer(canvas, applier);
+
         PauseMenu(canvas, manager);
+        SubmitPanel(canvas);
+    }
+
+    /// <summary>ScoreSubmitUI with its panel, hidden until the game is over.</summary>
+    private static void SubmitPanel(Transform canvas)
+    {
+        GameObject submit = Make("ScoreSubmit", canvas);
+        GameObject panel = Make("SubmitPanel", submit);
+        panel.SetActive(false);
+        Transform p = panel.transform;
+        GameObject input = Make("NameInput", p);
+        input.AddComponent<TMP_InputField>();
+        submit.AddComponent<ScoreSubmitUI>()
+            .Set("submitPanel", panel)
+            .Set("nameInputField", input.GetComponent<TMP_InputField>())
+            .Set("submitButton", Button("Submit", p))
+            .Set("cancelButton", Button("Cancel", p))
+            .Set("leaderboardButton", Button("ToLeaderboard", p))
+            .Set("titleText", Text("Title", p))
+            .Set("timeText", Text("Time", p))
+            .Set("scoreText", Text("FinalScore", p))
+            .Set("messageText", Text("Message", p));
+    }
+
+    /// <summary>The boss: starts off screen on the right, stops in the light beyond the lens.</summary>
+    private static SubmarineManager Submarine()
+    {
+        GameObject go = Make("Submarine", (Transform)null, 12f, 0f);
+        go.tag = "Enemy";
+        go.layer = EnemyLayer;
+        BoxCollider2D box = go.AddComponent<BoxCollider2D>();
+        box.size = new Vector2(3f, 1.2f);
+        go.AddComponent<AudioSource>();
+        go.AddComponent<Submarine>()
+            .Set("enemyCollider", box)
+            .Set("spriteRenderer", go.AddComponent<SpriteRenderer>())
+            .Set("backRenderer", Make("Back", go).AddComponent<SpriteRenderer>())
+            .Set("offScreenStartPosition", new Vector2(12f, 0f))
+            .Set("onScreenTargetPosition", new Vector2(5f, 0f))
+            .Set("appearSound", AudioClip.Create("SubmarineAppear"))
+            .Set("deathSound", AudioClip.Create("SubmarineDeath"));
+        return Make("SubmarineManager").AddComponent<SubmarineManager>()
+            .Set("submarine", go)
+            .Set("submarineConfig", EnemyData(null, 100f, 50, 5f, 1f, 1, 0f));
+    }
+
+    /// <summary>An asset for each upgrade type; the score upgrades are offered from the second boss on.</summary>
+    private static List<UpgradeWeightPair> Upgrades()
+    {
+        var table = new (UpgradeType type, string name, string description, float value, int stage)[]
+        {
+            (UpgradeType.LightDamage, "Light damage", "More rays, brighter light", 10f, 1),
+            (UpgradeType.LightSpreadAngle, "Spread", "A wider beam", 25f, 1),
+            (UpgradeType.LensHealth, "Lens health", "A tougher lens", 20f, 1),
+            (UpgradeType.LensRefraction, "Refraction", "The lens bends light more", 0.1f, 1),
+            (UpgradeType.LensRegeneration, "Regeneration", "The lens heals faster", 5f, 1),
+            (UpgradeType.LensSize, "Lens size", "A larger lens", 1f, 1),
+            (UpgradeType.PuffuerScore, "Pufferfish score", "More points per pufferfish", 2f, 2),
+            (UpgradeType.LeechScore, "Leech score", "More points per leech", 1f, 2),
+            (UpgradeType.TorpedaScore, "Torpedo score", "More points per torpedo", 1f, 2),
+            (UpgradeType.SubmarineScore, "Submarine score", "More points per submarine", 10f, 2),
+        };
+        List<UpgradeWeightPair> upgrades = new List<UpgradeWeightPair>();
+        foreach (var row in table)
+        {
+            UpgradeConfig config = ScriptableObject.CreateInstance<UpgradeConfig>();
+            config.type = row.type;
+            config.upgradeName = row.name;
+            config.description = row.description;
+            config.value = row.value;
+            upgrades.Add(new UpgradeWeightPair { upgrade = config, stage = row.stage });
+        }
+        return upgrades;
+    }
+
+    private static void UpgradeOffer(Transform canvas, UpgradeApplier applier)
+    {
+        GameObject panel = Make("UpgradePanel", canvas);
+        panel.AddComponent<Image>();
+        Button[] buttons = new Button[3];
+        for (int i = 0; i < buttons.Length; i++)
+        {
+            buttons[i] = Button($"Upgrade{i + 1}", panel.transform);
+            Text($"Upgrade{i + 1}Label", buttons[i].transform);
+        }
+        Make("UpgradeOffer").AddComponent<UpgradeOfferUI>()
+            .Set("upgradePanel", panel)
+            .Set("upgradeButtons", buttons)
+            .Set("upgradeApplier", applier)
+            .Set("upgrades", Upgrades());
     }
 
     /// <summary>MenuManager as the pause menu: the Pause button opens it; Resume, Restart and Menu close it.</summary>

@@ -203,9 +203,9 @@ public class UGSLeaderboardUI : MonoBehaviour
             starIndex = 1;
         }
 
-        // Names longer than five characters lose their last six characters, and a trailing "#" is
-        // then removed.
-        displayName = (displayName.Length > 5) ? displayName.Substring(0, displayName.Length - 6) : displayName;
+        // Names longer than five characters lose their last five characters (the "#" and four digits
+        // the service appends), and a trailing "#" is then removed.
+        displayName = (displayName.Length > 5) ? displayName.Substring(0, displayName.Length - 5) : displayName;
         if (displayName.EndsWith("#"))
         {
             displayName = displayName.Substring(0, displayName.Length - 1);

@@ -123,7 +123,7 @@ namespace UnityEngine.Events
         /// <summary>A listener's exception is logged as an error, as the engine does, and not thrown on.</summary>
         internal static void Log(Exception e)
         {
-            Debug.LogError(e.GetType().FullName + ": " + e.Message + Environment.NewLine + e.StackTrace);
+            Debug.LogException(e);
         }
     }
 }
