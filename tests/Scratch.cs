@@ -9,27 +9,18 @@ public class Scratch : GameTest
     private readonly ITestOutputHelper log;
     public Scratch(ITestOutputHelper log) { this.log = log; }
 
+    string State(string n) { output.GetStringBuilder().Clear(); host.Execute("state " + n); return output.ToString().Trim(); }
+
     [Fact]
     public void Explore()
     {
         Start("Game");
-        host.Wait(0.5f);
-        var rays = Engine.SceneObjects().Where(g => g.activeInHierarchy && g.GetComponent<LightRay>() != null).ToList();
-        log.WriteLine("rays " + rays.Count);
-        foreach (var r in rays.Take(100).Where((_, i) => i % 10 == 0))
-        {
-            var lr = r.GetComponent<LineRenderer>();
-            log.WriteLine(string.Join(" ", Enumerable.Range(0, lr.positionCount).Select(i => $"({lr.GetPosition(i).x:0.00},{lr.GetPosition(i).y:0.00})")));
-        }
-        var edge = GameObject.Find("Lens").GetComponent<EdgeCollider2D>();
-        log.WriteLine("edge " + edge.points.Length);
-        for (int s = 0; s < 12; s++)
-        {
-            host.Wait(0.5f);
-            foreach (var e in Engine.SceneObjects().Where(g => g.GetComponent<EnemyBase>() != null))
-                log.WriteLine($"{s} {e.name} {e.transform.position} hp {e.GetComponent<EnemyBase>().GetCurrentHealth()}");
-        }
-        log.WriteLine(Show());
+        host.Wait(0.2f);
+        foreach (var cmd in new[] { "mouse 1 0", "down", "mouse 2 0", "mouse 2.5 0", "up", "wait 0.5", "mouse 0 0.67", "down", "mouse 0 6", "mouse 0 7" }) { host.Execute(cmd); log.WriteLine(cmd + " " + State("Lens")); }
+        host.Execute("up");
+        for (int i = 0; i < 8; i++) { log.WriteLine(State("Lens")); host.Frame(); }
+        host.Wait(2);
+        log.WriteLine(State("Lens"));
         log.WriteLine(string.Join("\n", errors));
     }
 }

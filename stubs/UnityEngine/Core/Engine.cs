@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 
@@ -354,28 +355,35 @@ namespace UnityEngine
             destroyQueue.Add((target, Time.time + delay));
         }
 
+        /// <summary>Destroys objects together: every one gets its messages before any is gone, as a scene unload does.</summary>
+        private static void DestroyNow(params GameObject[] roots)
+        {
+            List<GameObject> tree = new List<GameObject>();
+            foreach (GameObject go in roots)
+                if (!Object.IsNull(go)) tree.AddRange(Tree(go));
+            foreach (GameObject each in tree)
+                if (each.InScene && each.activeInHierarchy) SleepAll(each);
+            foreach (GameObject each in tree)
+            {
+                foreach (Component c in each.components.ToArray())
+                    if (each.InScene && c.awoken && !c.destroyed) Send(c, "OnDestroy");
+            }
+            foreach (GameObject go in roots) go.transform.SetParentQuiet(null);
+            foreach (GameObject each in tree)
+            {
+                each.destroyed = true;
+                foreach (Component c in each.components) c.destroyed = true;
+                objects.Remove(each);
+            }
+            invokes.RemoveAll(p => p.owner.gameObject.destroyed);
+        }
+
         private static void DestroyNow(Object target)
         {
             if (Object.IsNull(target)) return;
             if (target is GameObject go)
             {
-                bool live = go.InScene;
-                List<GameObject> tree = Tree(go);
-                if (live && go.activeInHierarchy)
-                    foreach (GameObject each in tree) SleepAll(each);
-                foreach (GameObject each in tree)
-                {
-                    foreach (Component c in each.components.ToArray())
-                        if (live && c.awoken && !c.destroyed) Send(c, "OnDestroy");
-                }
-                go.transform.SetParentQuiet(null);
-                foreach (GameObject each in tree)
-                {
-                    each.destroyed = true;
-                    foreach (Component c in each.components) c.destroyed = true;
-                    objects.Remove(each);
-                }
-                invokes.RemoveAll(p => p.owner.gameObject.destroyed);
+                DestroyNow(new[] { go });
             }
             else if (target is Component c && !(c is Transform))
             {
@@ -403,8 +411,7 @@ namespace UnityEngine
         {
             string name = pendingScene;
             pendingScene = null;
-            foreach (GameObject go in SceneObjects())
-                if (go.transform.parent == null && !go.persistent) DestroyNow(go);
+            DestroyNow(SceneObjects().Where(go => go.transform.parent == null && !go.persistent).ToArray());
             if (!builders.TryGetValue(name, out Action build))
             {
                 Debug.LogError($"Scene '{name}' couldn't be loaded because it has not been added to the build settings.");
