@@ -95,7 +95,7 @@ public static partial class Scenes
         lens.AddComponent<SpriteShapeController>();
         lens.AddComponent<EdgeCollider2D>();
         lens.AddComponent<LensShape>().enablePointRotationControl = false;
-        lens.AddComponent<LensConstraints>().Set("areaConstraint", true);
+        lens.AddComponent<LensConstraints>();
         lens.AddComponent<LensPhysics>();
         lens.AddComponent<LensVisualizer>();
         Axis axis = lens.AddComponent<Axis>();
@@ -124,7 +124,7 @@ public static partial class Scenes
 
         Enemy enemy = EnemyPrefab<Enemy>("Enemy", "Enemy", EnemyLayer);
         EnemySpawner enemies = Spawner("EnemySpawner", EnemyData(enemy.gameObject, 10f, 2, 1f, 1.5f, 8, 2f), lens, false,
-            new Vector2(9f, 0f), new Vector2(0f, 7f), new Vector2(0f, -7f), new Vector2(-3f, 7f), new Vector2(3f, -7f));
+            new Vector2(9f, 0f), new Vector2(9f, 1.5f), new Vector2(9f, -1.5f), new Vector2(0f, 7f), new Vector2(0f, -7f), new Vector2(-3f, 7f), new Vector2(3f, -7f));
         enemies.gameObject.AddComponent<EnemyRuntimeUpgrade>();
 
         ObstacleFish fish = EnemyPrefab<ObstacleFish>("ObstacleFish", "Obstacle", ObstacleLayer);
