@@ -272,7 +272,6 @@ namespace UnityEngine
         {
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
             List<GameObject> sources = Tree(source);
-            bool wasBuilding = building;
             foreach (GameObject original in sources)
             {
                 GameObject copy = new GameObject(original == source ? original.name + "(Clone)" : original.name) { tag = original.tag, layer = original.layer };
@@ -300,10 +299,6 @@ namespace UnityEngine
             }
             GameObject root = (GameObject)map[source];
             root.transform.SetParentQuiet(parent);
-            if (parent != null && !position.HasValue)
-            {
-                root.transform.localPosition = source.transform.localPosition;
-            }
             if (position.HasValue) root.transform.position = position.Value;
             if (rotation.HasValue) root.transform.rotation = rotation.Value;
             foreach (GameObject original in sources)
@@ -485,7 +480,7 @@ namespace UnityEngine
 
             foreach (var entry in destroyQueue.ToArray())
             {
-                if (Time.time < entry.due && entry.due > 0f && entry.due != Time.time) continue;
+                if (Time.time < entry.due) continue;
                 destroyQueue.Remove(entry);
                 DestroyNow(entry.target);
             }

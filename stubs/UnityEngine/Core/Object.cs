@@ -1,8 +1,5 @@
 // Stand-in for UnityEngine.Object, ScriptableObject and the inspector attributes: only the members the game's scripts call.
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
