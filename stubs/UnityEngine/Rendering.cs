@@ -264,13 +264,8 @@ namespace UnityEngine
         internal AudioClip lastPlayed;
         /// <summary>How many Play and PlayOneShot calls played a clip.</summary>
         internal int playCount;
-        private bool playing;
 
         public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1f;
-
-        /// <summary>True once Play was called with a clip; there is no audio to run out.</summary>
-        public bool isPlaying => playing;
 
         public void Play()
         {
@@ -280,7 +275,6 @@ namespace UnityEngine
             }
             lastPlayed = clip;
             playCount++;
-            playing = true;
         }
 
         public void PlayOneShot(AudioClip oneShot)
@@ -297,11 +291,6 @@ namespace UnityEngine
     public enum PrimitiveType
     {
         Sphere,
-        Capsule,
-        Cylinder,
-        Cube,
-        Plane,
-        Quad,
     }
 
     /// <summary>The 3D collider a sphere primitive gets; only a type here.</summary>

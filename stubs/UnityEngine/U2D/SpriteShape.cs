@@ -33,11 +33,6 @@ namespace UnityEngine.U2D
             version++;
         }
 
-        public int GetPointCount()
-        {
-            return controlPoints.Count;
-        }
-
         /// <summary>Inserts a point with linear tangent mode and zero tangents.</summary>
         public void InsertPointAt(int index, Vector3 point)
         {
@@ -78,11 +73,6 @@ namespace UnityEngine.U2D
             version++;
         }
 
-        public Vector3 GetLeftTangent(int index)
-        {
-            return controlPoints[index].leftTangent;
-        }
-
         public void SetLeftTangent(int index, Vector3 tangent)
         {
             ControlPoint cp = controlPoints[index];
@@ -93,11 +83,6 @@ namespace UnityEngine.U2D
             cp.leftTangent = tangent;
             controlPoints[index] = cp;
             version++;
-        }
-
-        public Vector3 GetRightTangent(int index)
-        {
-            return controlPoints[index].rightTangent;
         }
 
         public void SetRightTangent(int index, Vector3 tangent)
