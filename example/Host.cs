@@ -51,9 +51,9 @@ public sealed class Host
         switch (words[0])
         {
             case "show": Show(); break;
-            case "click": Click(rest); break;
+            case "click": Click(rest); Frame(); break;
             case "type": Type(words.Length > 1 ? words[1] : "", words.Length > 2 ? string.Join(" ", words.Skip(2)) : ""); break;
-            case "enter": Enter(rest); break;
+            case "enter": Enter(rest); Frame(); break;
             case "wait": Wait(Number(words, 1, 0f)); break;
             case "mouse":
                 Vector3 world = new Vector3(Number(words, 1, 0f), Number(words, 2, 0f), 0f);

@@ -95,7 +95,7 @@ public static partial class Scenes
         lens.AddComponent<SpriteShapeController>();
         lens.AddComponent<EdgeCollider2D>();
         lens.AddComponent<LensShape>().enablePointRotationControl = false;
-        lens.AddComponent<LensConstraints>();
+        lens.AddComponent<LensConstraints>().Set("areaConstraint", true);
         lens.AddComponent<LensPhysics>();
         lens.AddComponent<LensVisualizer>();
         Axis axis = lens.AddComponent<Axis>();

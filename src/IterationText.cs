@@ -7,8 +7,8 @@ public class IterationText : MonoBehaviour
     void Start()
     {
         text = GetComponent<TMP_Text>();
-        // Shows 1 before any iteration event arrives, so the label is never blank at scene start.
-        SetIteration(1);
+        // Shows 0 before any iteration event arrives, so the label is never blank at scene start.
+        SetIteration(0);
         EventBus.OnIterationUpdated += SetIteration;
     }
 

@@ -140,7 +140,7 @@ public class LensConstraints : MonoBehaviour
       {
          // When the side points are closer together than twice the minimum distance, the side
          // point is pushed to the minimum distance from the physics centre.
-         result = (proposedPosition - physicCenter).normalized * minPointDistance;
+         result = physicCenter + (proposedPosition - physicCenter).normalized * minPointDistance;
       }
       return result;
    }

@@ -53,14 +53,13 @@ public class UGSLeaderboardUI : MonoBehaviour
         }
 
         SetColors();
-
-        // Loading starts in Awake, and Start schedules another refresh one second later. The
-        // isLoading flag makes the second call do nothing if the first load is still running.
-        ShowLeaderboard();
     }
 
     void Start()
     {
+        // Loading starts in Start, after OnEnable has subscribed, and another refresh follows one second
+        // later. The isLoading flag makes the second call do nothing if the first load is still running.
+        ShowLeaderboard();
         Invoke("RefreshLeaderboard", 1f);
     }
 

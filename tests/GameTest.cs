@@ -21,6 +21,14 @@ public abstract class GameTest : IDisposable
     {
         Directory.CreateDirectory(folder);
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", folder);
+        Environment.SetEnvironmentVariable("GAME_BOARD_DIR", folder);
+        Fresh();
+    }
+
+    /// <summary>A new run on the device whose data folder is NAME (null: the test's own), sharing the test's board.</summary>
+    protected void Device(string name)
+    {
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", name == null ? folder : Path.Combine(folder, name));
         Fresh();
     }
 

@@ -71,7 +71,7 @@ public class MenuTests : GameTest
     {
         Start();
         AudioSource source = AudioManager.Instance.GetComponent<AudioSource>();
-        foreach (string control in new[] { "Leaderboard", "TutorialToggle" })
+        foreach (string control in new[] { "TutorialToggle", "Leaderboard" })
         {
             GameObject.Find(control).GetComponent<IPointerEnterHandler>().OnPointerEnter(new PointerEventData());
             Assert.Equal("ButtonHover", source.lastPlayed.name);

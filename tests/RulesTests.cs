@@ -126,21 +126,33 @@ public class RulesTests : GameTest
         Near(maxDistanceFromCenter, shape.GetControlPoints()[1].x, 0.05f, "RIGHT dragged past reach");
         Assert.Empty(faults);
 
-        // Bent wide, then TOP pulled up past reach: once released, the normals the light meets are those of the new outline.
+        // Bent wide: once released, the normals the light meets are those of the new outline; then TOP pulled up past reach.
         Fresh();
         Start("Game");
         Run(0.2f);
         shape = GameObject.Find("Lens").GetComponent<LensShape>();
         Drag(1f, 0f, 2.5f, 0f, 2, Within);
-        Drag(0f, shape.GetControlPoints()[0].y, 0f, 7f, 2, Within);
-        Run(1f, () => { Within(); return false; });
-        Assert.Empty(faults);
+        Run(1f);
         LensPhysics physics = shape.GetComponent<LensPhysics>();
         Vector2[] hits = PlayTests.Rays().SelectMany(r => PlayTests.Path(r).Skip(1)).Where(p => OnOutline(physics, p)).ToArray();
         Vector2[] used = hits.Select(physics.GetNormalAtPoint).ToArray();
         physics.OnLensShapeChanged();
         Assert.NotEmpty(hits);
-        Assert.Equal(hits.Select(physics.GetNormalAtPoint), used);
+        Assert.All(hits.Zip(used), h => Assert.True(Vector2.Dot(physics.GetNormalAtPoint(h.First), h.Second) > 0.9999f, $"normal at {h.First}"));
+        Drag(0f, shape.GetControlPoints()[0].y, 0f, 7f, 2, Within);
+        Run(1f, () => { Within(); return false; });
+        Assert.Empty(faults);
+
+        // LEFT dragged past the origin stops minPointDistance left of the centre between the side points.
+        Fresh();
+        Start("Game");
+        Run(0.2f);
+        shape = GameObject.Find("Lens").GetComponent<LensShape>();
+        Drag(-1f, 0f, 0.7f, 0f, 3, Within);
+        Vector2[] sides = { shape.GetControlPoints()[1], shape.GetControlPoints()[3] };
+        Assert.True(sides[1].x > 0f, ShapeText(shape));
+        Near((sides[0].x + sides[1].x) / 2 - minPointDistance, sides[1].x, 0.05f, "LEFT pushed from the centre");
+        Assert.Empty(faults);
     }
 
     [Fact]

@@ -35,11 +35,12 @@ public class ScoreTests : GameTest
     /// <summary>A player other than this test's: signs in (a run of its own) and posts a score.</summary>
     private void OtherPlayer(string name, int score)
     {
+        Device("other");
         Start();
         host.Wait(0.5f);
         UGSLeaderboardService.Instance.AddScore(name, score);
         host.Wait(1f);
-        Fresh();
+        Device(null);
     }
 
     private void Say(string command) => host.Execute(command);
@@ -108,10 +109,11 @@ public class ScoreTests : GameTest
     public void LeaderboardListsTheBoardBestFirst()
     {
         Start();
-        host.Wait(0.5f);
-        Say("click Leaderboard");
+        Say("click Leaderboard"); // before sign-in: the service answers at once with an empty board
         host.Wait(2f);
         Assert.Equal("No scores available", Value("Info"));
+        Assert.Contains("UGS not initialized!", Assert.Single(errors));
+        errors.Clear();
         Assert.Empty(Rows());
         Assert.Null(GameObject.Find("Play")); // opened from the Menu
         UGSLeaderboardService.Instance.AddScore("Alice", 700);
@@ -124,7 +126,7 @@ public class ScoreTests : GameTest
         Assert.Equal("scene: Menu", Show().Split('\n')[0].Trim());
         NoErrors();
 
-        Fresh();
+        Device("b");
         GameOver();
         Say("type NameInput Bob");
         Say("click ToLeaderboard");
@@ -138,8 +140,18 @@ public class ScoreTests : GameTest
         Assert.Equal(Palette.leaderbboard1PlaceColor, TextColor(rows[0]));
         Assert.Equal(Palette.leaderbboardCurrentColor, Background(rows[1]));
         Say("click Play");
-        host.Frame();
         Assert.Equal("scene: Game", Show().Split('\n')[0].Trim());
+        NoErrors();
+
+        // A later run of the same device re-submits the saved best as the same player: Bob is listed once.
+        Device("b");
+        Start();
+        Say("wait 1");
+        Say("click Leaderboard");
+        Say("wait 1");
+        Say("click Refresh");
+        Say("wait 1");
+        Assert.Equal(new[] { "Alice", "Bob" }, Rows().Select(r => Text(r, "NameText")));
         NoErrors();
     }
 

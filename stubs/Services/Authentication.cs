@@ -1,5 +1,7 @@
 // Stand-in for Unity Authentication (anonymous sign-in, player id and name): a plain local stand-in for the online sign-in service.
 using System;
+using System.IO;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Unity.Services.Core;
 using Unity.Services.Leaderboards;
@@ -9,6 +11,8 @@ namespace Unity.Services.Authentication
     public sealed class AuthenticationService
     {
         private const int MaxNameLength = 50;
+
+        private const string FileName = "player.json";
 
         private static readonly AuthenticationService instance = new AuthenticationService();
 
@@ -28,7 +32,12 @@ namespace Unity.Services.Authentication
 
         internal string PlayerName => playerName;
 
-        /// <summary>Signs in as a new anonymous player with a fresh random id.</summary>
+        private static string FilePath => Path.Combine(UnityEngine.Engine.DataFolder, FileName);
+
+        /// <summary>
+        /// Signs in as this device's anonymous player, kept in the data folder; the first sign-in on a
+        /// device makes a new player with a fresh random id.
+        /// </summary>
         public async Task SignInAnonymouslyAsync()
         {
             await Task.Yield();
@@ -37,8 +46,10 @@ namespace Unity.Services.Authentication
                 throw new InvalidOperationException("Unity Services are not initialized; call UnityServices.InitializeAsync first.");
             }
 
-            playerId = Guid.NewGuid().ToString("N");
-            playerName = null;
+            StoredPlayer stored = File.Exists(FilePath) ? JsonSerializer.Deserialize<StoredPlayer>(File.ReadAllText(FilePath)) : null;
+            playerId = stored?.PlayerId ?? Guid.NewGuid().ToString("N");
+            playerName = stored?.PlayerName;
+            Save();
         }
 
         /// <summary>
@@ -69,8 +80,14 @@ namespace Unity.Services.Authentication
 
             string stored = playerName + "#" + Random.Shared.Next(0, 10000).ToString("D4");
             this.playerName = stored;
+            Save();
             LeaderboardStore.RenamePlayer(playerId, stored);
             return stored;
+        }
+
+        private void Save()
+        {
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(new StoredPlayer { PlayerId = playerId, PlayerName = playerName }));
         }
 
         internal void RequireSignedIn()
@@ -84,6 +101,12 @@ namespace Unity.Services.Authentication
             {
                 throw new InvalidOperationException("Player is not signed in.");
             }
+        }
+
+        private sealed class StoredPlayer
+        {
+            public string PlayerId { get; set; }
+            public string PlayerName { get; set; }
         }
     }
 }

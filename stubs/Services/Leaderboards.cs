@@ -80,9 +80,9 @@ namespace Unity.Services.Leaderboards
     }
 
     /// <summary>
-    /// The boards, kept in leaderboards.json in the engine's data folder and read on every call, so
-    /// they outlast a run and other instances see them. Format:
-    /// { "Next": n, "Boards": { "id": [ { "PlayerId", "PlayerName", "Score", "Seq", "Metadata" } ] } }
+    /// The boards, the server's: kept in leaderboards.json in the folder named by GAME_BOARD_DIR, else in
+    /// the engine's data folder, and read on every call, so they outlast a run and other instances see them.
+    /// Format: { "Next": n, "Boards": { "id": [ { "PlayerId", "PlayerName", "Score", "Seq", "Metadata" } ] } }
     /// where Seq orders submissions (lower = earlier).
     /// </summary>
     internal static class LeaderboardStore
@@ -112,7 +112,12 @@ namespace Unity.Services.Leaderboards
         {
             get
             {
-                string folder = UnityEngine.Engine.DataFolder;
+                string folder = Environment.GetEnvironmentVariable("GAME_BOARD_DIR");
+                if (string.IsNullOrEmpty(folder))
+                {
+                    folder = UnityEngine.Engine.DataFolder;
+                }
+
                 Directory.CreateDirectory(folder);
                 return Path.Combine(folder, FileName);
             }
