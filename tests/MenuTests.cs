@@ -32,7 +32,6 @@ public class MenuTests : GameTest
             Start();
             host.Wait(1);
             host.Execute("click " + button);
-            host.Frame();
             Assert.Equal(scene, Engine.ActiveScene);
             Assert.Equal("Menu", GameSceneManagerWrapper.Instance.GetPreviousSceneName());
             foreach (string kept in new[] { "ColorPaletteManager", "GameSceneManagerWrapper", "UGSLeaderboardService", "AudioManager" })

@@ -183,7 +183,6 @@ public class PlayTests : GameTest
         Assert.Equal(1f, Time.timeScale);
 
         host.Execute("click Pause");
-        host.Frame();
         Assert.Equal(0f, Time.timeScale);
         host.Execute("click Resume");
         Assert.True(GameObject.Find("Resume") == null);
@@ -192,7 +191,6 @@ public class PlayTests : GameTest
         Run(1);
         GameManager before = GameManager.Instance;
         host.Execute("click Pause");
-        host.Frame();
         host.Execute("click Restart");
         Run(1.5f);
         Assert.Equal("Game", Engine.ActiveScene);
@@ -201,9 +199,7 @@ public class PlayTests : GameTest
         Assert.Equal($"0:{left:00}", Value("Timer"));
 
         host.Execute("click Pause");
-        host.Frame();
         host.Execute("click Menu");
-        host.Frame();
         Assert.Equal("Menu", Engine.ActiveScene);
         NoErrors();
     }
@@ -213,7 +209,6 @@ public class PlayTests : GameTest
     {
         Start();
         host.Execute("click Tutorial");
-        host.Frame();
         TMP_Text hint = GameObject.Find("Hint").GetComponent<TMP_Text>();
         int points = 0;
         EventBus.OnEnemyScored += p => points += p;

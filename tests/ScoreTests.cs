@@ -122,7 +122,6 @@ public class ScoreTests : GameTest
         host.Wait(1f);
         Assert.Equal("Alice", Text(Rows().Single(), "NameText"));
         Say("click Menu");
-        host.Frame();
         Assert.Equal("scene: Menu", Show().Split('\n')[0].Trim());
         NoErrors();
 

@@ -52,47 +52,40 @@ namespace UnityEngine.U2D
         public void SetPosition(int index, Vector3 point)
         {
             ControlPoint cp = controlPoints[index];
-            if (Same(cp.position, point))
-            {
-                return;
-            }
             cp.position = point;
-            controlPoints[index] = cp;
-            version++;
+            Replace(index, cp);
         }
 
         public void SetTangentMode(int index, ShapeTangentMode mode)
         {
             ControlPoint cp = controlPoints[index];
-            if (cp.mode == mode)
-            {
-                return;
-            }
             cp.mode = mode;
-            controlPoints[index] = cp;
-            version++;
+            Replace(index, cp);
         }
 
         public void SetLeftTangent(int index, Vector3 tangent)
         {
             ControlPoint cp = controlPoints[index];
-            if (Same(cp.leftTangent, tangent))
-            {
-                return;
-            }
             cp.leftTangent = tangent;
-            controlPoints[index] = cp;
-            version++;
+            Replace(index, cp);
         }
 
         public void SetRightTangent(int index, Vector3 tangent)
         {
             ControlPoint cp = controlPoints[index];
-            if (Same(cp.rightTangent, tangent))
+            cp.rightTangent = tangent;
+            Replace(index, cp);
+        }
+
+        /// <summary>Stores the point, bumping the version only when it differs from the one it replaces.</summary>
+        private void Replace(int index, ControlPoint cp)
+        {
+            ControlPoint old = controlPoints[index];
+            if (Same(old.position, cp.position) && Same(old.leftTangent, cp.leftTangent) &&
+                Same(old.rightTangent, cp.rightTangent) && old.mode == cp.mode)
             {
                 return;
             }
-            cp.rightTangent = tangent;
             controlPoints[index] = cp;
             version++;
         }
