@@ -26,7 +26,7 @@ public class EnemySpawner : MonoBehaviour
 
     // приватные списки скрыты в инспекторе
     private List<Transform> spawnPoints = new();
-    private List<Transform> occupiedPoints = new();
+    private Dictionary<GameObject, Transform> occupiedPoints = new();
     private List<GameObject> activeObjects = new();
 
     #region Initialization
@@ -215,7 +215,7 @@ public class EnemySpawner : MonoBehaviour
         // stack on the same point.
         if (spawnOriginal)
         {
-            var available = spawnPoints.Except(occupiedPoints).ToList();
+            var available = spawnPoints.Except(occupiedPoints.Values).ToList();
             if (available.Count == 0) return;
             spawnPoint = available[Random.Range(0, available.Count)];
         }
@@ -260,7 +260,7 @@ public class EnemySpawner : MonoBehaviour
         activeObjects.Add(obj);
         if (spawnOriginal)
         {
-            occupiedPoints.Add(spawnPoint);
+            occupiedPoints.Add(obj, spawnPoint);
         }
     }
     #endregion
@@ -272,14 +272,9 @@ public class EnemySpawner : MonoBehaviour
         {
             if (spawnOriginal)
             {
-                Transform enemyTransform = enemy.transform;
-                // The point is matched by exact position, so it is freed only if the enemy dies
-                // where it spawned; an enemy that moved keeps its point occupied until ClearAll.
-                Transform spawnPoint = occupiedPoints.FirstOrDefault(p => p.position == enemyTransform.position);
-                if (spawnPoint != null)
-                {
-                    occupiedPoints.Remove(spawnPoint);
-                }
+                // The point is kept under the enemy that took it, so it is freed wherever the enemy
+                // dies.
+                occupiedPoints.Remove(enemy.gameObject);
             }
             enemy.OnEnemyDied -= HandleDeath;
             enemy.OnEnemyForcedDied -= HandleForcedDeath;
@@ -299,12 +294,7 @@ public class EnemySpawner : MonoBehaviour
         {
             if (spawnOriginal)
             {
-                Transform enemyTransform = enemy.transform;
-                Transform spawnPoint = occupiedPoints.FirstOrDefault(p => p.position == enemyTransform.position);
-                if (spawnPoint != null)
-                {
-                    occupiedPoints.Remove(spawnPoint);
-                }
+                occupiedPoints.Remove(enemy.gameObject);
             }
             enemy.OnEnemyDied -= HandleDeath;
             enemy.OnEnemyForcedDied -= HandleForcedDeath;

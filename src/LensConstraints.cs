@@ -126,12 +126,11 @@ public class LensConstraints : MonoBehaviour
 
    private Vector2 ApplyDistanceConstraintToPosition(int pointIndex, Vector2 proposedPosition)
    {
-      float distance =  Vector2.Distance(proposedPosition, transform.localPosition);
+      float distance =  Vector2.Distance(proposedPosition, Vector2.zero);
       var result = proposedPosition;
       if(distance > maxDistanceFromCenter)
       {
-         // The point is scaled about the origin, while the distance is measured from the local
-         // position; the two agree only when localPosition is zero.
+         // The distance is measured from the local origin, about which the point is scaled.
          result = proposedPosition.normalized * maxDistanceFromCenter;
       } else if (distance < minPointDistance && lensShape.IsVerticalPoint(pointIndex))
       {

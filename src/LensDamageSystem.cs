@@ -288,10 +288,10 @@ public class LensDamageSystem : MonoBehaviour
 
     public void UpdateLensHealth(float newHealth)
     {
-        // Only the maximum changes here; current health is kept, though the event reports full
-        // health.
+        // Only the maximum changes here; current health is kept, and the event reports its new
+        // share of the maximum.
         maxLensHealth = newHealth;
-        EventBus.TriggerLensHealthChanged(1f);
+        EventBus.TriggerLensHealthChanged(GetHealthPercentage());
     }
 
     private float GetHealthPercentage()
@@ -303,6 +303,12 @@ public class LensDamageSystem : MonoBehaviour
     private void HandleGameEnd()
     {
         StopRegeneration();
+        // Enemies still at the lens are unhooked, so their later deaths do not reach this
+        // destroyed component.
+        foreach (EnemyDamagedBase enemy in enemiesAtLens)
+        {
+            enemy.OnEnemyDied -= OnEnemyAtLensDied;
+        }
         // Only this component is destroyed, which runs OnDestroy and removes the event handlers.
         Destroy(this);
     }

@@ -157,14 +157,14 @@ public class LensPhysics : MonoBehaviour
 
         if (closestSegmentIndex == -1) return Vector2.up;
 
+        // The normals array is only rebuilt in Update when the point count changes, so it can be
+        // behind the collider; it is then rebuilt here before it is indexed.
+        if (points.Length != smoothedNormals.Length)
+        {
+            UpdateSmoothedNormals();
+        }
         // Interpolate between the two vertices' normals
         Vector2 normal1 = transform.TransformDirection(smoothedNormals[closestSegmentIndex]);
-        // The normals array is only rebuilt when the point count changes, so it can be behind the
-        // collider; this index check logs that case.
-        if ((closestSegmentIndex + 1) % points.Length >= smoothedNormals.Length)
-        {
-            Debug.LogError("smoothedNormals count will be the same length as edgeCollider.points");
-        }
         Vector2 normal2 = transform.TransformDirection(smoothedNormals[(closestSegmentIndex + 1) % points.Length]);
         
         // Use smoothstep for more natural interpolation

@@ -99,9 +99,9 @@ public class LensShape : MonoBehaviour
         }
         else if (Input.GetMouseButtonUp(0))
         {
-            // Constraints are applied once on release, on top of any adjustment made while
-            // dragging.
-            constraints.ApplyAllConstraints();
+            // Constraints, when present and enabled, are applied once on release, on top of any
+            // adjustment made while dragging.
+            if (constraints != null && constraints.enabled) constraints.ApplyAllConstraints();
             GetComponent<LensPhysics>().OnLensShapeChanged();
             EndDrag();
             EndRotation();
@@ -368,8 +368,8 @@ public class LensShape : MonoBehaviour
     private void SetFallbackTangents(int pointIndex)
     {
         // Used when the points are collinear; the length grows with the handle's distance from the
-        // lens's local position.
-        float tangentLength = tangentBaseStrength * Vector2.Distance(controlPoints[pointIndex], transform.localPosition) * tangentDistanceCoef;
+        // lens's local origin.
+        float tangentLength = tangentBaseStrength * Vector2.Distance(controlPoints[pointIndex], Vector2.zero) * tangentDistanceCoef;
 
         switch (pointIndex)
         {

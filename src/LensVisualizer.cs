@@ -68,14 +68,13 @@ public class LensVisualizer : MonoBehaviour
         // The visuals read controlPoints every frame, so they must be fetched before
         // InitializeVisuals positions anything.
         controlPoints = lensShape.GetControlPoints();
+        // The palette colours are read first, so the drag areas built in InitializeVisuals take
+        // them; drag areas are never recoloured later.
+        SetColors();
         InitializeVisuals();
         // The ring is hidden when the lens rotates through its points, and hiding it also turns
         // off hover detection and the A/D keys.
         showRotationHandle = !lensShape.enablePointRotationControl;
-
-        // This runs after InitializeVisuals, so the drag areas built there keep the default
-        // colours, and drag areas are never recoloured later.
-        SetColors();
     }
 
     void SetColors()
@@ -213,8 +212,10 @@ public class LensVisualizer : MonoBehaviour
             rotationHandleRenderer.startWidth = visualWidth;
             rotationHandleRenderer.endWidth = visualWidth;
             rotationHandleRenderer.material = new Material(Shader.Find("Sprites/Default"));
-            rotationHandleRenderer.startColor = rotationHandleColor;
-            rotationHandleRenderer.endColor = rotationHandleColor;
+            // White vertex colours leave the colour to the material, which UpdateRotationHandleColor
+            // sets.
+            rotationHandleRenderer.startColor = Color.white;
+            rotationHandleRenderer.endColor = Color.white;
             rotationHandleRenderer.loop = true;
             // Uses the segment count for corner smoothing as well.
             rotationHandleRenderer.numCornerVertices = ROTATION_SEGMENTS;

@@ -45,12 +45,10 @@ public class ScoreSystem : MonoBehaviour, IScoreSystem
         UpdateScoreText(currentScore);
     }
 
-    /// <summary>
-    /// The label is not refreshed here, so it keeps the old value until the next AddScore.
-    /// </summary>
     public void ResetScore()
     {
         currentScore = 0;
+        UpdateScoreText(currentScore);
     }
 
     public void SaveHighScore()

@@ -100,7 +100,7 @@ public class UGSLeaderboardService : MonoBehaviour
                 return;
             }
 
-            // The validated name is passed on unchanged; the trimmed form is used only for the
+            // The validated name is passed on unchanged; the lower-case form is used only for the
             // uniqueness lookup.
             playerName = validationResult.CleanName;
         }
@@ -181,13 +181,13 @@ public class UGSLeaderboardService : MonoBehaviour
                 // Entries with no name are shown as "Player_" plus the first four characters of
                 // the player id.
                 string name = string.IsNullOrEmpty(entry.PlayerName) ? $"Player_{entry.PlayerId.Substring(0, 4)}" : entry.PlayerName;
-                if (!string.IsNullOrEmpty(name))
+                // The current player's own name is not counted as taken, so the player can keep it.
+                if (!string.IsNullOrEmpty(name) && entry.PlayerId != currentPlayerId)
                 {
-                    // This trim removes the first character and the last five characters, unlike
-                    // ValidatePlayerName, which removes only the last four. Names are also added
-                    // here without lower-casing.
-                    string cleanName = name.Length > 6 ? name.Substring(1, name.Length - 6) : name;
-                    existingPlayerNames.Add(cleanName);
+                    // The "#" and four digits the service appends are cut off, and the name is added
+                    // in lower case, as RefreshExistingNames does, for ValidatePlayerName's lookup.
+                    string cleanName = name.Length > 5 ? name.Substring(0, name.Length - 5) : name;
+                    existingPlayerNames.Add(cleanName.ToLower());
                 }
                 if (entry.PlayerId == currentPlayerId)
                 {
@@ -260,13 +260,12 @@ public class UGSLeaderboardService : MonoBehaviour
             return new NameValidationResult { IsValid = false, ErrorMessage = "Only letters and numbers are allowed" };
         }
 
-        // Names longer than five characters drop the first character and the last four before the
-        // lookup; for "abcdefg" the lookup key is "bc". The lookup is case-sensitive.
-        string cleanedName = (playerName.Length > 5) ? playerName.Substring(1, playerName.Length - 5) : playerName;
+        // The typed name has no "#" suffix; it is looked up in lower case, as the board's names
+        // are stored, so the lookup ignores case.
         // Проверка на уникальность
-        if (existingPlayerNames.Contains(cleanedName))
+        if (existingPlayerNames.Contains(playerName.ToLower()))
         {
-            return new NameValidationResult { IsValid = false, ErrorMessage = $"Name '{cleanedName}' is already taken" };
+            return new NameValidationResult { IsValid = false, ErrorMessage = $"Name '{playerName}' is already taken" };
         }
 
         return new NameValidationResult { IsValid = true, CleanName = playerName };
@@ -298,12 +297,13 @@ public class UGSLeaderboardService : MonoBehaviour
 
             foreach (var entry in scoresResponse.Results)
             {
-                if (!string.IsNullOrEmpty(entry.PlayerName))
+                // The current player's own name is not counted as taken, so the player can keep it.
+                if (!string.IsNullOrEmpty(entry.PlayerName) && entry.PlayerId != AuthenticationService.Instance.PlayerId)
                 {
                     string name = entry.PlayerName;
-                        string cleanName = name.Length > 6 ? name.Substring(1, name.Length - 6) : name;
-                        // Stored in lower case, so a name typed with capitals does not match an
-                        // entry stored here.
+                        // The "#" and four digits the service appends are cut off.
+                        string cleanName = name.Length > 5 ? name.Substring(0, name.Length - 5) : name;
+                        // Stored in lower case; ValidatePlayerName looks names up in lower case too.
                         if(!string.IsNullOrEmpty(cleanName)) existingPlayerNames.Add(cleanName.ToLower());
                 }
             }

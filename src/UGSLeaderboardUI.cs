@@ -101,7 +101,8 @@ public class UGSLeaderboardUI : MonoBehaviour
     private void RefreshLeaderboard()
     {
         // Prevents overlapping requests; the flag is cleared only when OnLeaderboardLoaded runs.
-        if (isLoading) return;
+        // Without the service nothing is requested, and ShowLeaderboard's message stays.
+        if (isLoading || UGSLeaderboardService.Instance == null) return;
 
         //Show own progress in leaderboard if avaliable (personal_best on top if not in top 100)
         ScorePersistence.SubmitBestScore();

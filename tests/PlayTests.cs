@@ -47,8 +47,21 @@ public class PlayTests : GameTest
     [Fact]
     public void Lens_BendsWithinLimits_TurnsByRingAndKeys_AndTheLightFollows()
     {
-        Start("Game");
+        // The handles and the ring are drawn in the palette's colours.
+        Start();
+        ColorPaletteManager.ColorPalette palette = ColorPaletteManager.Instance.CurrentPalette;
+        palette.verticalDragAreaColor = new Color(0.1f, 0.9f, 0.3f, 0.4f);
+        palette.horizontalDragAreaColor = new Color(0.9f, 0.6f, 0.1f, 0.4f);
+        host.Execute("click Play");
         Run(0.2f);
+        Assert.Equal(palette.verticalDragAreaColor, GameObject.Find("DragArea_0").GetComponent<Renderer>().material.color);
+        Assert.Equal(palette.horizontalDragAreaColor, GameObject.Find("DragArea_1").GetComponent<Renderer>().material.color);
+        host.Execute("mouse 2.2 0");
+        LineRenderer ring = GameObject.Find("RotationHandle").GetComponent<LineRenderer>();
+        Color tint = ring.material.color, hover = palette.rotationHandleHoverColor;
+        Assert.Equal((hover.r, hover.g, hover.b, hover.a),
+            (ring.startColor.r * tint.r, ring.startColor.g * tint.g, ring.startColor.b * tint.b, ring.startColor.a * tint.a));
+
         Transform lens = GameObject.Find("Lens").transform;
         LensShape shape = lens.GetComponent<LensShape>();
         Drag(1, 0, 2.3f, 0);

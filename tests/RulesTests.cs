@@ -139,6 +139,12 @@ public class RulesTests : GameTest
         physics.OnLensShapeChanged();
         Assert.NotEmpty(hits);
         Assert.All(hits.Zip(used), h => Assert.True(Vector2.Dot(physics.GetNormalAtPoint(h.First), h.Second) > 0.9999f, $"normal at {h.First}"));
+        // The outline gains points before LensPhysics' Update sees them: a lookup still gives the outline's normal.
+        EdgeCollider2D edge = physics.GetComponent<EdgeCollider2D>();
+        Vector2[] was = edge.points;
+        edge.points = was.SelectMany((p, i) => new[] { p, (p + was[(i + 1) % was.Length]) / 2 }).ToArray();
+        Vector2 side = shape.transform.TransformPoint(edge.points[edge.points.Length / 4 + 1]);
+        Assert.True(Vector2.Dot(physics.GetNormalAtPoint(side), OutlineNormal(physics, side)) > 0.95f, $"normal at {side}");
         Drag(0f, shape.GetControlPoints()[0].y, 0f, 7f, 2, Within);
         Run(1f, () => { Within(); return false; });
         Assert.Empty(faults);
@@ -153,6 +159,22 @@ public class RulesTests : GameTest
         Assert.True(sides[1].x > 0f, ShapeText(shape));
         Near((sides[0].x + sides[1].x) / 2 - minPointDistance, sides[1].x, 0.05f, "LEFT pushed from the centre");
         Assert.Empty(faults);
+
+        // A lens away from the origin: reach is measured from its own centre.
+        Fresh();
+        Start("Game");
+        Run(0.2f);
+        shape = GameObject.Find("Lens").GetComponent<LensShape>();
+        shape.transform.position = new Vector3(2f, 0f, 0f);
+        Drag(3f, 0f, 7.5f, 0f, 4, Within);
+        Assert.InRange(shape.GetControlPoints()[1].x, 3.5f, maxDistanceFromCenter + 0.01f);
+        Assert.Empty(faults);
+
+        // With the constraints switched off, a release leaves the point where it was dragged.
+        shape.GetComponent<LensConstraints>().enabled = false;
+        Drag(2f + shape.GetControlPoints()[1].x, 0f, 8f, 0f);
+        Near(6f, shape.GetControlPoints()[1].x, 0.01f, "RIGHT with the constraints off");
+        NoErrors();
     }
 
     [Fact]
@@ -228,6 +250,24 @@ public class RulesTests : GameTest
         EnemySpawner jellyfish = spawners.Single(s => s.name == "MeduseSpawner");
         Assert.Equal(cap[jellyfish], peak[jellyfish]);
         Assert.True(spawned[jellyfish].Count > cap[jellyfish], "a jellyfish removed at the Destroyer left its slot taken");
+        NoErrors();
+
+        // One enemy a point: the point is freed when its enemy dies, wherever the enemy swam to.
+        Fresh();
+        Start("Game");
+        EnemySpawner leeches = GameObject.Find("EnemySpawner").GetComponent<EnemySpawner>().Set("spawnOriginal", true);
+        leeches.config.spawnInterval = 0.3f;
+        Dictionary<GameObject, Vector2> born = new Dictionary<GameObject, Vector2>();
+        Run(8, () =>
+        {
+            foreach (GameObject g in Clones("Enemy"))
+            {
+                if (born.TryAdd(g, g.transform.position)) continue;
+                if (((Vector2)g.transform.position - born[g]).magnitude > 0.5f) g.GetComponent<Enemy>().AddLightExposure(100f);
+            }
+            return false;
+        });
+        Assert.True(born.Count > leeches.transform.childCount, $"{born.Count} enemies from {leeches.transform.childCount} points");
         NoErrors();
     }
 }

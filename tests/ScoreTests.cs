@@ -157,7 +157,7 @@ public class ScoreTests : GameTest
     [Fact]
     public void NameValidationRejectsEmptyShortLongSymbolsAndTakenNames()
     {
-        OtherPlayer("Bob", 10); // stored as "Bob#dddd": its lookup key is "ob"
+        OtherPlayer("Bob", 10); // stored as "Bob#dddd": its lookup key is "bob"
         Start();
         host.Wait(1f);
         UGSLeaderboardService service = UGSLeaderboardService.Instance;
@@ -167,14 +167,19 @@ public class ScoreTests : GameTest
             ("A", "Name must be at least 2 characters long"),
             ("ABCDEFGHIJKLM", "Name cannot exceed 12 characters"),
             ("Bo b", "Only letters and numbers are allowed"), ("Bob_1", "Only letters and numbers are allowed"),
-            ("Xobabcd", "Name 'ob' is already taken"), // first and last four characters dropped: "ob"
-            ("Alice", null), ("ABCDEFGHIJKL", null),
+            ("Bob", "Name 'Bob' is already taken"), ("bOB", "Name 'bOB' is already taken"),
+            ("Xobabcd", null), ("Alice", null), ("ABCDEFGHIJKL", null),
         })
         {
             NameValidationResult result = service.ValidatePlayerName(name);
             Assert.True(result.IsValid == (message == null), name);
             Assert.Equal(message, result.ErrorMessage);
         }
+
+        Device("other"); // Bob's own device keeps his name
+        Start();
+        host.Wait(1f);
+        Assert.True(UGSLeaderboardService.Instance.ValidatePlayerName("Bob").IsValid);
     }
 
     [Fact]
