@@ -50,7 +50,7 @@ public class ColorPaletteManager : MonoBehaviour
         public Color ButtonClickColor;
         public Color UIBackgroundMainColor;
         public Color UIBackgroundSecondColor;
-        public Color musicSlid3erColor;
+        public Color musicSliderColor;
         public Color healthSliderColor;
 
         [Header("Lens")]
@@ -66,11 +66,11 @@ public class ColorPaletteManager : MonoBehaviour
         public Color rotationHandleActiveColor;
 
         [Header("LeaderBoard")]
-        public Color leaderbboard1PlaceColor;
-        public Color leaderbboard2PlaceColor;
-        public Color leaderbboard3PlaceColor;
-        public Color leaderbboardDefaultColor;
-        public Color leaderbboardCurrentColor;
+        public Color leaderboard1PlaceColor;
+        public Color leaderboard2PlaceColor;
+        public Color leaderboard3PlaceColor;
+        public Color leaderboardDefaultColor;
+        public Color leaderboardCurrentColor;
 
         [Header("Game")]
         public Color lightRayColor = new Color(1.0f, 0.5f, 0.0f);

@@ -120,7 +120,7 @@ public class EnemyDamagedBase : EnemyBase
         }
     }
 
-    protected void StopDamageCorutine()
+    protected void StopDamageCoroutine()
     {
         accumulatedLightIntensity = 0f;
         damageAccumulator = 0f;

@@ -234,17 +234,17 @@ public class LensConstraints : MonoBehaviour
          case RIGHT:
             // RIGHT is held at least minPointDistance to the right of LEFT; LEFT is handled the
             // same way, mirrored, below.
-            float rightProjection = Vector2.Dot(controlPoints[LEFT], horizontalAxis);
-            if(Vector2.Dot(localPoint, horizontalAxis) < rightProjection + minPointDistance)
+            float leftProjection = Vector2.Dot(controlPoints[LEFT], horizontalAxis);
+            if(Vector2.Dot(localPoint, horizontalAxis) < leftProjection + minPointDistance)
             {
-               localPoint = horizontalAxis * (rightProjection + minPointDistance);
+               localPoint = horizontalAxis * (leftProjection + minPointDistance);
             }
             break;
          case LEFT:
-            float leftProjection = Vector2.Dot(controlPoints[RIGHT], horizontalAxis);
-            if(Vector2.Dot(localPoint, horizontalAxis) > leftProjection - minPointDistance)
+            float rightProjection = Vector2.Dot(controlPoints[RIGHT], horizontalAxis);
+            if(Vector2.Dot(localPoint, horizontalAxis) > rightProjection - minPointDistance)
             {
-               localPoint = horizontalAxis * (leftProjection - minPointDistance);
+               localPoint = horizontalAxis * (rightProjection - minPointDistance);
             }
             break;
       }

@@ -20,7 +20,7 @@ public class MusicliderColorSetter : MonoBehaviour
             colors.normalColor = ColorPaletteManager.Instance.CurrentPalette.buttonDefaultColor;
             colors.pressedColor = ColorPaletteManager.Instance.CurrentPalette.buttonHoverColor;
             slider.colors = colors;
-            fillImage.color = ColorPaletteManager.Instance.CurrentPalette.musicSlid3erColor;
+            fillImage.color = ColorPaletteManager.Instance.CurrentPalette.musicSliderColor;
         }
     }
 }

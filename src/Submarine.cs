@@ -107,7 +107,7 @@ public class Submarine : EnemyDamagedBase
 
     protected override void PlayDeathEffect()
     {
-        StopDamageCorutine();
+        StopDamageCoroutine();
         audioSource.clip = deathSound;
         audioSource.Play();
 
@@ -156,7 +156,7 @@ public class Submarine : EnemyDamagedBase
         isAlive = true;
         canTakeDamage = false;
         currentHealth = maxHealth;
-        StopDamageCorutine();
+        StopDamageCoroutine();
 
         if (enemyCollider != null)
             enemyCollider.enabled = true;

@@ -38,7 +38,7 @@ public class UGSLeaderboardUI : MonoBehaviour
     private void Awake()
     {
         refreshButton.onClick.AddListener(RefreshLeaderboard);
-        playButton.onClick.AddListener(PLayGame);
+        playButton.onClick.AddListener(PlayGame);
         menuButton.onClick.AddListener(ExitMenu);
 
         // The play button is hidden when the board was opened from the menu and shown when it was
@@ -67,11 +67,11 @@ public class UGSLeaderboardUI : MonoBehaviour
     {
         if (ColorPaletteManager.Instance != null)
         {
-            firstPlaceColor = ColorPaletteManager.Instance.CurrentPalette.leaderbboard1PlaceColor;
-            secondPlaceColor = ColorPaletteManager.Instance.CurrentPalette.leaderbboard2PlaceColor;
-            thirdPlaceColor = ColorPaletteManager.Instance.CurrentPalette.leaderbboard3PlaceColor;
-            currentPlaceColor = ColorPaletteManager.Instance.CurrentPalette.leaderbboardCurrentColor;
-            normalColor = ColorPaletteManager.Instance.CurrentPalette.leaderbboardDefaultColor;
+            firstPlaceColor = ColorPaletteManager.Instance.CurrentPalette.leaderboard1PlaceColor;
+            secondPlaceColor = ColorPaletteManager.Instance.CurrentPalette.leaderboard2PlaceColor;
+            thirdPlaceColor = ColorPaletteManager.Instance.CurrentPalette.leaderboard3PlaceColor;
+            currentPlaceColor = ColorPaletteManager.Instance.CurrentPalette.leaderboardCurrentColor;
+            normalColor = ColorPaletteManager.Instance.CurrentPalette.leaderboardDefaultColor;
         }
     }
 
@@ -88,7 +88,7 @@ public class UGSLeaderboardUI : MonoBehaviour
         RefreshLeaderboard();
     }
 
-    public void PLayGame()
+    public void PlayGame()
     {
         GameSceneManagerWrapper.Instance.StartGame();
     }

@@ -80,7 +80,7 @@ public class UpgradeApplier : MonoBehaviour
         EventBus.TriggerProgressSelected();
     }
 
-    public float GetUpgradeValuePerccentage(UpgradeConfig upgrade)
+    public float GetUpgradeValuePercentage(UpgradeConfig upgrade)
     {
         if (gameConfig == null)
         {

@@ -60,7 +60,7 @@ public class UpgradeOfferUI : MonoBehaviour
                 offered[i] = pool[Random.Range(0, pool.Count)];
                 pool.Remove(offered[i]);
                 upgradeButtons[i].GetComponentInChildren<TMP_Text>().text =
-                    $"{offered[i].upgradeName}\n{offered[i].description}\n+{upgradeApplier.GetUpgradeValuePerccentage(offered[i])}%";
+                    $"{offered[i].upgradeName}\n{offered[i].description}\n+{upgradeApplier.GetUpgradeValuePercentage(offered[i])}%";
             }
             upgradeButtons[i].gameObject.SetActive(offered[i] != null);
         }

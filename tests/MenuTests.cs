@@ -17,7 +17,7 @@ public class MenuTests : GameTest
         Assert.Equal(palette.buttonDefaultColor, GameObject.Find("Play").GetComponent<Button>().colors.normalColor);
         Assert.Equal(palette.buttonHoverColor, GameObject.Find("Exit").GetComponent<Button>().colors.highlightedColor);
         Assert.Equal(palette.ButtonClickColor, GameObject.Find("TutorialToggle").GetComponent<Toggle>().colors.pressedColor);
-        Assert.Equal(palette.musicSlid3erColor, GameObject.Find("Music").GetComponent<Slider>().fillRect.GetComponent<Image>().color);
+        Assert.Equal(palette.musicSliderColor, GameObject.Find("Music").GetComponent<Slider>().fillRect.GetComponent<Image>().color);
         Assert.Equal(palette.backgroundColor, Camera.main.backgroundColor);
         Assert.Equal(palette.backgroundColor, GameObject.Find("MenuPanel").GetComponent<Image>().color);
         NoErrors();

@@ -136,8 +136,8 @@ public class ScoreTests : GameTest
         Assert.Equal(new[] { "Alice", "Bob" }, rows.Select(r => Text(r, "NameText")));
         Assert.Equal(new[] { "700", "0" }, rows.Select(r => Text(r, "ScoreText")));
         Assert.Equal(new[] { 2, 0 }, rows.Select(Star));
-        Assert.Equal(Palette.leaderbboard1PlaceColor, TextColor(rows[0]));
-        Assert.Equal(Palette.leaderbboardCurrentColor, Background(rows[1]));
+        Assert.Equal(Palette.leaderboard1PlaceColor, TextColor(rows[0]));
+        Assert.Equal(Palette.leaderboardCurrentColor, Background(rows[1]));
         Say("click Play");
         Assert.Equal("scene: Game", Show().Split('\n')[0].Trim());
         NoErrors();
@@ -222,13 +222,13 @@ public class ScoreTests : GameTest
         List<Transform> rows = Rows();
         Assert.Equal(new[] { 4, 3, 3, 2, 2, 1, 1, 0 }, rows.Select(Star));
         Assert.Equal(scores.Select((_, i) => $"P{i}name"), rows.Select(r => Text(r, "NameText")));
-        Assert.Equal(new[] { Palette.leaderbboard1PlaceColor, Palette.leaderbboard2PlaceColor, Palette.leaderbboard3PlaceColor,
-            Palette.leaderbboardDefaultColor }, rows.Take(4).Select(TextColor));
-        Assert.Equal(Palette.leaderbboardCurrentColor, Background(rows[1])); // over its podium tint
+        Assert.Equal(new[] { Palette.leaderboard1PlaceColor, Palette.leaderboard2PlaceColor, Palette.leaderboard3PlaceColor,
+            Palette.leaderboardDefaultColor }, rows.Take(4).Select(TextColor));
+        Assert.Equal(Palette.leaderboardCurrentColor, Background(rows[1])); // over its podium tint
         Assert.Equal(Color.white, Background(rows[3]));
         NoErrors();
         // The first three rows' background (an Image right under the row): their podium colour at 10% alpha.
-        foreach (var (row, c) in new[] { (rows[0], Palette.leaderbboard1PlaceColor), (rows[2], Palette.leaderbboard3PlaceColor) })
+        foreach (var (row, c) in new[] { (rows[0], Palette.leaderboard1PlaceColor), (rows[2], Palette.leaderboard3PlaceColor) })
             Assert.Contains(new Color(c.r, c.g, c.b, 0.1f), row.GetComponentsInChildren<Image>().Select(i => i.color));
     }
 }
