@@ -53,7 +53,7 @@ public class Enemy : EnemyDamagedBase
             }
             Vector2 dir = (targetPosition - transform.position).normalized;
             float speed = GetSpeed();
-            enemyRigidbody.linearVelocity = (Vector2)dir * speed;
+            enemyRigidbody.linearVelocity = dir * speed;
 
             // Turns the sprite's up axis to face the target.
             Quaternion rot = Quaternion.FromToRotation(Vector3.up, dir);

@@ -48,9 +48,8 @@ public class EnemyDamagedBase : EnemyBase
 
     public virtual void AddLightExposure(float intensity)
     {
-        float powIntensity = intensity;
         // Exposure is summed as the square of intensity, so intensity 2 counts as 4.
-        accumulatedLightIntensity += powIntensity * powIntensity; // Вместо LERP
+        accumulatedLightIntensity += intensity * intensity; // Вместо LERP
 
         // Only one damage coroutine runs at a time; later exposure just adds to the accumulator.
         if (damageCoroutine == null && currentHealth > 0)
@@ -61,8 +60,6 @@ public class EnemyDamagedBase : EnemyBase
 
     private IEnumerator TakeDamageOverTime()
     {
-        float timer = 0f;
-
         while (currentHealth > 0)
         {
             // Each tick turns accumulated exposure into damage and clears it, so exposure counts
@@ -70,14 +67,10 @@ public class EnemyDamagedBase : EnemyBase
             damageAccumulator += accumulatedLightIntensity * _damageInterval;
             accumulatedLightIntensity = 0f;
 
-            timer += _damageInterval;
-
             // Damage is applied in whole units of 1; the remainder carries over to the next tick.
             while (damageAccumulator >= 1f)
             {
-                float damageToApply = 1f;
-
-                TakeDamage(damageToApply);
+                TakeDamage(1f);
                 OnDamageAction();
 
                 damageAccumulator -= 1f;

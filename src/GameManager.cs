@@ -15,7 +15,7 @@ public class GameManager : MonoBehaviour, IGameState
     private int iteration;
     public bool IsActive => gameActive;
     public int CurrentScore => scoreSystem.CurrentScore;
-    public float GetIteration() => (float)iteration;
+    public float GetIteration() => iteration;
     /// <summary>
     /// Grows by 0.1 per finished boss: iteration 3 gives 1.3.
     /// </summary>

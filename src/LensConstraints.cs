@@ -177,7 +177,7 @@ public class LensConstraints : MonoBehaviour
       if(lensShape.IsHorizontalPoint(pointIndex)) return;
 
       // Вертикальный локальный вектор объекта
-      Vector2 verticalAxis = (Vector2)transform.InverseTransformDirection(transform.up);
+      Vector2 verticalAxis = transform.InverseTransformDirection(transform.up);
 
       // Проецируем на вертикальную ось объекта
       var point = controlPoints[pointIndex];
@@ -193,9 +193,8 @@ public class LensConstraints : MonoBehaviour
    {
       if(lensShape.IsVerticalPoint(pointIndex)) return;
       
-      Vector2 horizontalAxis = (Vector2)transform.InverseTransformDirection(transform.right);
+      Vector2 horizontalAxis = transform.InverseTransformDirection(transform.right);
       var point = controlPoints[pointIndex];
-      var center = physicCenter;
       var projection = Vector2.Dot(point, horizontalAxis);
       point = horizontalAxis * projection;
 
@@ -209,8 +208,8 @@ public class LensConstraints : MonoBehaviour
    private Vector2 ApplyPointOrderConstraint(int pointIndex, Vector2 proposedPosition)
    {
       Vector2 localPoint = proposedPosition;
-      Vector2 verticalAxis = (Vector2)transform.InverseTransformDirection(transform.up);
-      Vector2 horizontalAxis = (Vector2)transform.InverseTransformDirection(transform.right);
+      Vector2 verticalAxis = transform.InverseTransformDirection(transform.up);
+      Vector2 horizontalAxis = transform.InverseTransformDirection(transform.right);
 
       switch (pointIndex)
       {

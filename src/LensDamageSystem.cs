@@ -82,7 +82,6 @@ public class LensDamageSystem : MonoBehaviour
 
     private IEnumerator DamageLensRoutine()
     {
-        float timer = 0f;
         float damageAccumulator = 0f;
 
         // The enemy total is summed again on every tick, so enemies joining or leaving change the
@@ -99,7 +98,6 @@ public class LensDamageSystem : MonoBehaviour
             // low per-enemy rates still land. Example: two enemies at 3 each with a 0.1 s interval
             // add 0.6 per tick, so one point falls every second tick or so.
             damageAccumulator += totalDamage * _damageInterval;
-            timer += _damageInterval;
 
             while (damageAccumulator >= 1f)
             {
@@ -131,7 +129,6 @@ public class LensDamageSystem : MonoBehaviour
 
     private IEnumerator RegenerateLensRoutine()
     {
-        float timer = 0f;
         float regenerationAccumulator = 0f;
 
         while (currentLensHealth < maxLensHealth && enemiesAtLens.Count == 0)
@@ -140,7 +137,6 @@ public class LensDamageSystem : MonoBehaviour
             // whole unit gathered. Example: 5 per second with a 0.1 s interval gives 0.5 per tick,
             // so one point every two ticks.
             regenerationAccumulator += regenerationValue * _damageInterval;
-            timer += _damageInterval;
 
             while (regenerationAccumulator >= 1f)
             {

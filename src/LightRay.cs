@@ -259,9 +259,8 @@ public class LightRay : MonoBehaviour
     {
         if (lineRenderer != null)
         {
-            Color color = lightColor;
-            lineRenderer.startColor = color;
-            lineRenderer.endColor = color;
+            lineRenderer.startColor = lightColor;
+            lineRenderer.endColor = lightColor;
         }
     }
 

@@ -118,7 +118,7 @@ public class ObstacleFish : EnemyBase
         if (currentClicks >= maxClicks) return;
         currentClicks++;
 
-        float clickProgress = (float)currentClicks / (float)maxClicks;
+        float clickProgress = (float)currentClicks / maxClicks;
         enemyAnimator.SetFloat("ClickProgress", clickProgress);
 
         // Radius grows linearly to 1.2 + 5 × 0.5 = 3.7 at maxClicks; after that the count stops

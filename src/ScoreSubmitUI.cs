@@ -206,10 +206,9 @@ public class ScoreSubmitUI : MonoBehaviour
         if (isSubmitting) return;
 
         string playerName = nameInputField.text.Trim();
-        string rawName = playerName;
 
         //save raw name first cause if game closed it could lose name
-        PlayerPrefs.SetString(PLAYER_NAME_KEY, rawName);
+        PlayerPrefs.SetString(PLAYER_NAME_KEY, playerName);
         PlayerPrefs.Save();
 
         // Validate name

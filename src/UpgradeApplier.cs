@@ -96,7 +96,7 @@ public class UpgradeApplier : MonoBehaviour
             // Relative gain against the current stats: the added amount divided by the current
             // value, so later upgrades show smaller percentages.
             case UpgradeType.LightDamage:
-                coef = originalConfig.rayCount * multiply * 2 / (float)gameConfig.rayCount +
+                coef = originalConfig.rayCount * multiply * 2 / gameConfig.rayCount +
                        originalConfig.rayIntensity * multiply / gameConfig.rayIntensity;
                 break;
 
