@@ -33,9 +33,9 @@ public class LensVisualizer : MonoBehaviour
     /// Replaced in Start by the array from LensShape.GetControlPoints, so it must have at least
     /// POINT_COUNT entries or Update will index past its end.
     /// </summary>
-    private Vector2[] controlPoints = new Vector2[4];
-    private GameObject[] controlPointVisuals = new GameObject[4];
-    private GameObject[] dragAreaVisuals = new GameObject[4];
+    private Vector2[] controlPoints = new Vector2[POINT_COUNT];
+    private GameObject[] controlPointVisuals = new GameObject[POINT_COUNT];
+    private GameObject[] dragAreaVisuals = new GameObject[POINT_COUNT];
 
     const int POINT_COUNT = 4;
 

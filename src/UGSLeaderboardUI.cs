@@ -43,7 +43,7 @@ public class UGSLeaderboardUI : MonoBehaviour
 
         // The play button is hidden when the board was opened from the menu and shown when it was
         // reached from a game.
-        if (GameSceneManagerWrapper.Instance.GetPreviousSceneName() == "Menu")
+        if (GameSceneManagerWrapper.Instance.GetPreviousSceneName() == GameSceneManager.MENU)
         {
             playButton.gameObject.SetActive(false);
         }
