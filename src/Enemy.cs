@@ -56,8 +56,7 @@ public class Enemy : EnemyDamagedBase
             enemyRigidbody.linearVelocity = dir * speed;
 
             // Turns the sprite's up axis to face the target.
-            Quaternion rot = Quaternion.FromToRotation(Vector3.up, dir);
-            transform.rotation = rot;
+            transform.rotation = Quaternion.FromToRotation(Vector3.up, dir);
         }
         StartTimer();
     }

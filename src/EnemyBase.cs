@@ -135,8 +135,7 @@ public abstract class EnemyBase : MonoBehaviour
 
         float healthPercent = GetHealthPercentage();
         // Lerps from the end colour at 0 health to the start colour at full health.
-        Color color = Color.Lerp(enemyEndColor, enemyStartColor, healthPercent);
-        spriteRenderer.color = color;
+        spriteRenderer.color = Color.Lerp(enemyEndColor, enemyStartColor, healthPercent);
     }
 
     public virtual float GetHealthPercentage()

@@ -32,8 +32,7 @@ public class Target : EnemyDamagedBase
     protected override void OnDamageAction()
     {
         // maxHealth of 0 makes this NaN or infinite and the bar shows nothing useful.
-        float koef = currentHealth / maxHealth;
-        progressBar.fillAmount = koef;
+        progressBar.fillAmount = currentHealth / maxHealth;
     }
 
     private IEnumerator RegenerateOverTime()
